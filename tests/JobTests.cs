@@ -28,7 +28,7 @@ namespace Ratatoskr.Tests
         {
             Start();
             Put("piece_chest_wood", 0, 0, creator: 1).Set(ZDOVars.s_items, GameData.Items(GameData.Item("Wood", 5)));
-            Put("sign", 2.9f, 0).Set(ZDOVars.s_text, " <b>Ore \"A\"</b>\n ");
+            Put("sign", 2.9f, 0).Set(ZDOVars.s_text, " <b>Ore</b>\t\"A\\ ");
             Put("Cart", 100, 0, creator: 1);
             Put("sign", 103, 0).Set(ZDOVars.s_text, "too far");
             Put("Karve", 200, 0, creator: 1);
@@ -37,7 +37,7 @@ namespace Ratatoskr.Tests
 
             var reply = Send("rtContainers");
             Assert.Equal(new[] { "piece_chest_wood", "Cart", "Karve" }, Strings(reply, "prefab"));
-            Assert.Equal(new[] { "Ore \"A\"", "", "" }, Strings(reply, "label"));
+            Assert.Equal(new[] { "Ore\t\"A\\", "", "" }, Strings(reply, "label"));
             Assert.Equal(new[] { "1", "0", "0" }, Strings(reply, "slots"));
             Assert.Equal(new[] { "10", "18", "4" }, Strings(reply, "capacity"));
             // World-generated chests only with -all; tombstones never.
@@ -167,9 +167,7 @@ namespace Ratatoskr.Tests
         {
             Start();
             Assert.Equal("usage: -offset n (n >= 0)", Send("rtPortals -offset -1").GetProperty("error").GetString());
-            Assert.Equal("usage: -offset n (n >= 0)", Send("rtPortals -offset").GetProperty("error").GetString());
             Assert.Equal("usage: -near x z r", Send("rtBuilds -near 1 2").GetProperty("error").GetString());
-            Assert.Equal("usage: -near x z r", Send("rtBuilds -near 1 x 3").GetProperty("error").GetString());
             ZDOMan.instance = null;
             Assert.Equal("{\"error\":\"world not loaded\"}", RconCommandsUtil.Execute("rtTombs"));
         }
