@@ -1,5 +1,5 @@
-// Stand-in for what the game loads at start (its prefabs, items and localization tables, from prefabs.csv and
-// localization.csv) and for its spawning of saved objects into the world.
+// Stand-in for what the game sets up at start (its prefabs, items and localization tables, from prefabs.csv and
+// localization.csv, and an empty world) and for its spawning of saved objects into the world.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -38,6 +38,10 @@ public static class GameData
         }
         Localization.instance = new Localization();
         Localization.m_localizationSettings = new LocalizationSettings { Localizations = { new TextAsset { text = Read("localization.csv") } } };
+        ZDOMan.instance = new ZDOMan();
+        ZNet.instance = new ZNet();
+        WorldGenerator.instance = new WorldGenerator();
+        EnvMan.instance = new EnvMan();
     }
 
     public static ZDO Spawn(string prefab, float x, float y, float z) => ZDOMan.instance.CreateNewZDO(new Vector3(x, y, z), ZNetScene.Hash(prefab));

@@ -18,10 +18,6 @@ namespace Ratatoskr.Tests
         public static void Start(string language = null, string config = null)
         {
             GameData.Load();
-            ZDOMan.instance = new ZDOMan();
-            ZNet.instance = new ZNet();
-            WorldGenerator.instance = new WorldGenerator();
-            EnvMan.instance = new EnvMan();
             Paths.ConfigPath = config ?? Path.Combine(Path.GetTempPath(), "rt-tests-" + Guid.NewGuid());
             Directory.CreateDirectory(Paths.ConfigPath);
             if (language != null) File.WriteAllText(Path.Combine(Paths.ConfigPath, "ratatoskr.cfg"), "[General]\nLanguage = " + language + "\n");

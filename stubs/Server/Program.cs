@@ -9,10 +9,6 @@ using BepInEx.Bootstrap;
 using ValheimRcon.Commands;
 
 GameData.Load();
-ZDOMan.instance = new ZDOMan();
-ZNet.instance = new ZNet();
-WorldGenerator.instance = new WorldGenerator();
-EnvMan.instance = new EnvMan();
 var keys = new Dictionary<string, int>
 {
     ["creator"] = ZDOVars.s_creator, ["owner"] = ZDOVars.s_owner, ["ownerName"] = ZDOVars.s_ownerName, ["text"] = ZDOVars.s_text, ["tag"] = ZDOVars.s_tag,
