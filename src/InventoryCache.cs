@@ -6,8 +6,8 @@ namespace Ratatoskr
     internal sealed class Contents
     {
         public int Slots;
-        /// <summary>Item id to (label, English name, summed stack).</summary>
-        public readonly Dictionary<string, (string, string, int)> Items = new Dictionary<string, (string, string, int)>();
+        /// <summary>Item id to (label in the active language, English name, summed stack).</summary>
+        public readonly Dictionary<string, (string Name, string English, int Count)> Items = new Dictionary<string, (string, string, int)>();
     }
 
     /// <summary>
@@ -28,7 +28,7 @@ namespace Ratatoskr
                 PlayerNames.Learn(item.m_crafterID, item.m_crafterName);
                 var id = World.ItemId(item);
                 contents.Items.TryGetValue(id, out var sum);
-                contents.Items[id] = (World.ItemLabel(item), World.ItemEnglish(item), sum.Item3 + item.m_stack);
+                contents.Items[id] = (World.ItemLabel(item), World.ItemEnglish(item), sum.Count + item.m_stack);
             }
             Cache[zdo.m_uid] = (zdo.DataRevision, contents);
             return contents;

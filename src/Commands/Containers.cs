@@ -43,8 +43,8 @@ namespace Ratatoskr.Commands
             return new Result
             {
                 Extra = "\"container\":" + match.Head(new Json().Obj()).EndObj()?.ToString(),
-                Items = match.Contents.Items.OrderByDescending(kv => kv.Value.Item3)
-                    .Select(kv => new Json().Obj().Prop("item", kv.Key).Prop("name", kv.Value.Item1).Prop("count", (long)kv.Value.Item3).EndObj().ToString()).ToList()
+                Items = match.Contents.Items.OrderByDescending(kv => kv.Value.Count)
+                    .Select(kv => new Json().Obj().Prop("item", kv.Key).Prop("name", kv.Value.Name).Prop("count", (long)kv.Value.Count).EndObj().ToString()).ToList()
             };
         }
     }

@@ -48,10 +48,10 @@ namespace Ratatoskr.Commands
         }
 
         /// <summary>
-        /// Searches the id and the tuple's two string fields. The count in Item3 is not searched.
+        /// Searches the id and the item's name and English name. The count is not searched.
         /// </summary>
-        public static bool Matches(string id, (string, string, int) item, string query)
-            => Has(id, query) || Has(item.Item1, query) || Has(item.Item2, query);
+        public static bool Matches(string id, (string Name, string English, int Count) item, string query)
+            => Has(id, query) || Has(item.Name, query) || Has(item.English, query);
 
         /// <summary>
         /// A null s never matches. An empty q matches any non-null s.
