@@ -26,7 +26,7 @@ namespace Ratatoskr.Commands
             return new Result
             {
                 Items = counts.OrderByDescending(kv => kv.Value).Select(kv =>
-                    new Json().Obj().Prop("playerId", kv.Key).Prop("name", PlayerNames.Get(kv.Key)).Prop("pieces", (long)kv.Value).EndObj().ToString()).ToList()
+                    new Json().Obj().Prop("playerId", kv.Key).Prop("name", PlayerNames.Get(kv.Key)).Prop("pieces", kv.Value).EndObj().ToString()).ToList()
             };
         }
     }

@@ -17,8 +17,8 @@ namespace Ratatoskr.Commands
         protected override Result Produce(Args args) => new Result
         {
             Items = Stored.Scan(args).OrderBy(s => s.Label == null).ThenBy(s => s.Label ?? "")
-                .Select(s => s.Head(new Json().Obj()).Prop("slots", (long)s.Contents.Slots)
-                    .Prop("capacity", (long)(s.Info.Container.m_width * s.Info.Container.m_height)).EndObj().ToString()).ToList()
+                .Select(s => s.Head(new Json().Obj()).Prop("slots", s.Contents.Slots)
+                    .Prop("capacity", s.Info.Container.m_width * s.Info.Container.m_height).EndObj().ToString()).ToList()
         };
     }
 
@@ -42,9 +42,9 @@ namespace Ratatoskr.Commands
                      ?? throw new ArgumentException("no container matching " + key);
             return new Result
             {
-                Extra = "\"container\":" + match.Head(new Json().Obj()).EndObj()?.ToString(),
+                Extra = "\"container\":" + match.Head(new Json().Obj()).EndObj().ToString(),
                 Items = match.Contents.Items.OrderByDescending(kv => kv.Value.Count)
-                    .Select(kv => new Json().Obj().Prop("item", kv.Key).Prop("name", kv.Value.Name).Prop("count", (long)kv.Value.Count).EndObj().ToString()).ToList()
+                    .Select(kv => new Json().Obj().Prop("item", kv.Key).Prop("name", kv.Value.Name).Prop("count", kv.Value.Count).EndObj().ToString()).ToList()
             };
         }
     }

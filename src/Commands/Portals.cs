@@ -25,7 +25,7 @@ namespace Ratatoskr.Commands
                     var pos = p.Zdo.GetPosition();
                     return new Json().Obj().Prop("tag", p.Tag).Prop("prefab", p.Info.Name)
                         .Key("pos").Pos(pos).Prop("biome", World.Biome(pos))
-                        .Prop("paired", byTag[p.Tag] == 2).Prop("sameTag", (long)byTag[p.Tag])
+                        .Prop("paired", byTag[p.Tag] == 2).Prop("sameTag", byTag[p.Tag])
                         .EndObj().ToString();
                 }).ToList()
             };

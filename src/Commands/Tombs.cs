@@ -36,9 +36,9 @@ namespace Ratatoskr.Commands
                     .Key("pos").Pos(pos).Prop("biome", World.Biome(pos)).Key("diedDay");
                 // Ticks since DateTime.MinValue are converted to seconds for GetDay. diedDay is
                 // null without a death time or EnvMan.
-                if (died != null && EnvMan.instance != null) j.Val((long)EnvMan.instance.GetDay((died.Value - DateTime.MinValue).TotalSeconds)); else j.Null();
+                if (died != null && EnvMan.instance != null) j.Val(EnvMan.instance.GetDay((died.Value - DateTime.MinValue).TotalSeconds)); else j.Null();
                 var inv = World.LoadTombInventory(zdo);
-                j.Prop("stacks", (long)inv.NrOfItems()).Key("top").Arr();
+                j.Prop("stacks", inv.NrOfItems()).Key("top").Arr();
                 // Ranked by shared value times stack plus quality: value 10, stack 3, quality 2
                 // gives 32. Only the top 5 are listed.
                 foreach (var item in inv.GetAllItems().OrderByDescending(i => i.m_shared.m_value * i.m_stack + i.m_quality).Take(5))
