@@ -140,7 +140,7 @@ namespace Ratatoskr
 
         public static void EnsureFresh()
         {
-            if (UnityEngine.Time.time - _builtAt >= MaxAge) Rebuild();
+            if (Time.time - _builtAt >= MaxAge) Rebuild();
         }
 
         public static void Rebuild()
@@ -167,7 +167,7 @@ namespace Ratatoskr
             // A new list is assigned rather than cleared, so a list already returned by Signs() is
             // not changed.
             _signs = signs;
-            _builtAt = UnityEngine.Time.time;
+            _builtAt = Time.time;
             LastScanMs = sw.Elapsed.TotalMilliseconds;
             // Runs after the id lists are refilled so Prune sees the current ids.
             InventoryCache.Prune(StorageIds, TombIds);
